@@ -77,9 +77,8 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
             ProcessParameter par = (cachedParameters ?? GetParametersByProcessRegistration(processRegistrationId)).FirstOrDefault(x => x.Name.Equals(parameterName, StringComparison.CurrentCultureIgnoreCase));
 
             TDesired result;
-            // A blank text Value means "unset" even for byte[] requests, so a blob parameter needs
-            // some non-blank Value to be read.
-            if (par != null && !String.IsNullOrWhiteSpace(par.Value))
+            // A blank text Value means "unset"; a byte[] request is answered by the blob instead.
+            if (par != null && (typeof(TDesired) == typeof(byte[]) ? par.HasBlobValue : !String.IsNullOrWhiteSpace(par.Value)))
             {
                 try
                 {
@@ -179,9 +178,10 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
                     val = new ProcessParameterValue { ProcessRegistrationId = processRegistrationId, ProcessParameterId = par.Id };
                 }
                 val.HasBlobValue = true;
-                // Replaces the blob object, reusing the value's Id. For a newly created value that
-                // Id is still the default.
-                val.Blob = new ProcessParameterValueBlob { Id = val.Id, Value = value };
+                // The blob shares the value's row, so an existing value keeps its blob object and only
+                // a new value gets one.
+                if (val.Blob == null) val.Blob = new ProcessParameterValueBlob();
+                val.Blob.Value = value;
                 repoVals.Update(val, false);
                 unitofwork.SaveChanges();
                 return true;

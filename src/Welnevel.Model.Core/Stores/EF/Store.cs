@@ -1,5 +1,8 @@
+using System;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
+using Welnevel.Model.Core.Infrastructure;
 using Welnevel.Model.Core.Stores.API;
 
 namespace Welnevel.Model.Core.Stores.EF
@@ -9,6 +12,12 @@ namespace Welnevel.Model.Core.Stores.EF
     /// </summary>
     public class Store<T> : IStoreAsync<T> where T : class
     {
+        /// <summary>
+        /// References to the parts of T's row split off into their own entities; EF stores such a
+        /// row only with all its parts, so they are added and removed with the entity.
+        /// </summary>
+        private static readonly PropertyInfo[] _splitParts = typeof(T).GetProperties().Where(p => typeof(SplitBaseEntity).IsAssignableFrom(p.PropertyType)).ToArray();
+
         private readonly DbContext _context;
 
         public Store(Welnevel.Model.Core.UnitOfWork.EF.UnitOfWork unitOfWork, DbContext context)
@@ -29,13 +38,28 @@ namespace Welnevel.Model.Core.Stores.EF
             return _context.Set<T>();
         }
 
+        /// <summary>
+        /// A split part the entity lacks is added empty.
+        /// </summary>
         public void Add(T entity)
         {
+            foreach (var part in _splitParts.Where(p => p.GetValue(entity) == null))
+                part.SetValue(entity, Activator.CreateInstance(part.PropertyType));
+
             _context.Set<T>().Add(entity);
         }
 
         public void Remove(T entity)
         {
+            foreach (var part in _splitParts)
+            {
+                var reference = _context.Entry(entity).Reference(part.Name);
+                if (!reference.IsLoaded)
+                    reference.Load();
+                if (reference.CurrentValue != null)
+                    _context.Set(part.PropertyType).Remove(reference.CurrentValue);
+            }
+
             _context.Set<T>().Remove(entity);
         }
 
