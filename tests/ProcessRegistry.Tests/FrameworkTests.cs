@@ -1,9 +1,12 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using Welnevel.EventSystem.Model.Repositories;
+using Welnevel.Model.Core.Repositories;
 using Welnevel.ProcessRegistry.Model;
 using Welnevel.ProcessRegistry.Model.BLOs;
 using Welnevel.ProcessRegistry.Model.Entities;
+using Welnevel.ProcessRegistry.Model.Repositories;
 using Xunit;
 
 namespace Welnevel.ProcessRegistry.Tests
@@ -28,6 +31,28 @@ namespace Welnevel.ProcessRegistry.Tests
             Assert.Null(blo.Register("no such type"));
             using (var uow = new ProcessRegistryUnitOfWork())
                 Assert.Single(uow.GetRepository<ProcessRegistration>().All().Where(r => r.ProcessTypeId == type.Id));
+        }
+
+        [Fact]
+        public void UnitOfWorkHandsOutEachEntitysOwnRepository()
+        {
+            using (var uow = new ProcessRegistryUnitOfWork())
+            {
+                Assert.IsType<ProcessRepository>(uow.GetRepository<Process>());
+                Assert.IsType<ProcessTypeRepository>(uow.GetRepository<ProcessType>());
+                Assert.IsType<ProcessRegistrationRepository>(uow.GetRepository<ProcessRegistration>());
+                Assert.IsType<ProcessParameterRepository>(uow.GetRepository<ProcessParameter>());
+                Assert.IsType<ProcessParameterValueRepository>(uow.GetRepository<ProcessParameterValue>());
+                Assert.IsType<GenericRepository<ProcessLog>>(uow.GetRepository<ProcessLog>());
+            }
+        }
+
+        [Fact]
+        public void SettingsComeFromTheAppSettings()
+        {
+            Assert.Equal("TestProcessType", ProcessRegistryAppContext.ProcessTypeName);
+            Assert.Equal("Data Source=processregistry-tests.db", ProcessRegistryAppContext.ConnectionString);
+            Assert.Equal(System.Net.Dns.GetHostName().ToUpper(), ProcessRegistryAppContext.CurrentMachine);
         }
 
         [Fact]
