@@ -66,5 +66,18 @@ namespace Welnevel.ProcessRegistry.Tests
 
             Assert.Empty(ReadLogs("dropped without a process"));
         }
+
+        [Fact]
+        public void AFailedWriteGoesToNLogAndLoggingGoesOn()
+        {
+            new ProcessBLO().RegisterAndStart(DatabaseFixture.CreateProcessType("LogFail").Name);
+
+            _logger.WithProperty("ProcessId", "not a number").Error("not stored");
+            _logger.Info("stored after the failure");
+            LogManager.Flush();
+
+            Assert.Empty(ReadLogs("not stored"));
+            Assert.Single(ReadLogs("stored after the failure"));
+        }
     }//LogTargetTests
 }//ns

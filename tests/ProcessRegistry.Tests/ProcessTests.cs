@@ -69,6 +69,25 @@ namespace Welnevel.ProcessRegistry.Tests
         }
 
         [Fact]
+        public void AnInjectedUnitOfWorkServesEveryCallAndStaysOpen()
+        {
+            var type = DatabaseFixture.CreateProcessType("Injected");
+            Process main, child;
+            using (var uow = new ProcessRegistryUnitOfWork())
+            {
+                var blo = new ProcessBLO(uow);
+                main = blo.RegisterAndStart(type.Name);
+                child = blo.RegisterAndStart(type.Name, "child", main.Id, false);
+
+                blo.Kill();
+
+                Assert.True(uow.GetRepository<Process>().GetById(child.Id, true).IsDeleted);
+            }
+            Assert.True(Read(main.Id).IsDeleted);
+            Assert.True(Read(child.Id).IsDeleted);
+        }
+
+        [Fact]
         public void StartRefusesUnknownTypesAndRegistrations()
         {
             Assert.Throws<ProcessRegistrationException>(() => _blo.RegisterAndStart("no such type"));

@@ -22,6 +22,12 @@ namespace Welnevel.ProcessRegistry.Model
         /// Implicit Constructor, it automatically creates instance of context class.
         /// </summary>
         public ProcessRegistryUnitOfWork() : base(new ProcessRegistryDbContext()) { }
+
+        /// <summary>
+        /// Shares the context of the given unit of work and leaves it open when disposed.
+        /// </summary>
+        /// <param name="shared"></param>
+        public ProcessRegistryUnitOfWork(ProcessRegistryUnitOfWork shared) : base(shared) { }
         #endregion
 
     }

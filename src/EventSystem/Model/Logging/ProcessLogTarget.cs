@@ -16,10 +16,10 @@ namespace Welnevel.EventSystem.Model.Logging
     public sealed class ProcessLogTarget : TargetWithLayout
     {
         /// <summary>
-        /// NLog does not await an async void method, so the database insert can finish after Write
-        /// returns and an exception there is not reported back to NLog.
+        /// The database insert finishes before Write returns, and an exception there is reported
+        /// back to NLog.
         /// </summary>
-        protected override async void Write(LogEventInfo logEvent)
+        protected override void Write(LogEventInfo logEvent)
         {
             var processId = ProcessRegistry.Model.ProcessRegistryAppContext.ProcessId;
             // A "ProcessId" event property overrides the process id set in the app context for
@@ -49,7 +49,7 @@ namespace Welnevel.EventSystem.Model.Logging
                     using (var uow = new UnitOfWork(context))
                     {
                         uow.GetRepository<ProcessLog>().Create(record);
-                        await uow.SaveChangesAsync();
+                        uow.SaveChanges();
                         return;
                     }
                 }

@@ -363,8 +363,8 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
 
     private string GetCurrentProcessInfo()
     {
-      var p = System.Diagnostics.Process.GetCurrentProcess();
-      return this.GetProcessInfo(p, true);
+      using (var p = System.Diagnostics.Process.GetCurrentProcess())
+        return this.GetProcessInfo(p, true);
     }
 
     private string GetProcessInfo(System.Diagnostics.Process p, bool getVersionInfo = true)

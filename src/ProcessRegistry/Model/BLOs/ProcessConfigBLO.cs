@@ -155,7 +155,8 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
                 {
                     ProcessParameter par = unitofwork.GetRepository<ProcessParameter>().GetByNameByProcessRegistration(parameterName, processRegistrationId);
                     // A missing value row is created against the parameter found through the
-                    // registration. An unknown name throws when par is null.
+                    // registration; an unknown name returns false, as the default setter does.
+                    if (par == null) return false;
                     val = new ProcessParameterValue { ProcessRegistrationId = processRegistrationId, ProcessParameterId = par.Id };
                 }
                 val.Value = value.ToString();
@@ -175,6 +176,7 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
                 if (val == null)
                 {
                     ProcessParameter par = unitofwork.GetRepository<ProcessParameter>().GetByNameByProcessRegistration(parameterName, processRegistrationId);
+                    if (par == null) return false;
                     val = new ProcessParameterValue { ProcessRegistrationId = processRegistrationId, ProcessParameterId = par.Id };
                 }
                 val.HasBlobValue = true;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Data.Entity;
 using System.Linq;
-using System.Threading.Tasks;
 using Welnevel.Model.Core.Infrastructure.API;
 using Welnevel.Model.Core.Repositories;
 using Welnevel.Model.Core.Stores.API;
@@ -23,9 +22,23 @@ namespace Welnevel.Model.Core.UnitOfWork.EF
 
         private readonly DbContext _context;
 
+        /// <summary>
+        /// Set for a unit of work that shares another one's context, which its owner disposes.
+        /// </summary>
+        private readonly bool _sharesContext;
+
         public UnitOfWork(DbContext context)
         {
             _context = context;
+        }
+
+        /// <summary>
+        /// A unit of work on the given one's context; disposing it leaves that context open.
+        /// </summary>
+        protected UnitOfWork(UnitOfWork shared)
+        {
+            _context = shared._context;
+            _sharesContext = true;
         }
 
         /// <summary>
@@ -51,14 +64,9 @@ namespace Welnevel.Model.Core.UnitOfWork.EF
             return _context.SaveChanges();
         }
 
-        public Task<int> SaveChangesAsync()
-        {
-            return _context.SaveChangesAsync();
-        }
-
         public void Dispose()
         {
-            _context.Dispose();
+            if (!_sharesContext) _context.Dispose();
         }
     }//UnitOfWork
 }//ns

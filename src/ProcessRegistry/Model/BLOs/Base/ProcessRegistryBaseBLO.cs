@@ -22,8 +22,9 @@ namespace Welnevel.ProcessRegistry.Model.BLOs.Base
         protected ProcessRegistryUnitOfWork GetUnitOfWork()
         {
             // Without an injected unit of work, each call builds a new one over a fresh context,
-            // so separate calls share no change tracking.
-            return _unitOfWork ?? new ProcessRegistryUnitOfWork(new ProcessRegistryDbContext());
+            // so separate calls share no change tracking. An injected one is shared, and the using
+            // blocks of the calls leave it open for its owner.
+            return _unitOfWork != null ? new ProcessRegistryUnitOfWork(_unitOfWork) : new ProcessRegistryUnitOfWork(new ProcessRegistryDbContext());
         }
     }
 }
