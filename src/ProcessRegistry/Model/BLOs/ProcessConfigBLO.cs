@@ -236,8 +236,8 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
                     }
                 }
             }
-            // Recursion happens after the unit of work is disposed, so each level opens its own. A
-            // cycle in the parent chain would recurse without end.
+            // Recursion happens after the unit of work is disposed, so each level opens its own, or
+            // shares the injected one. A cycle in the parent chain would recurse without end.
             if (parent.ParentProcessTypeId.HasValue) _FindByProcessTypeId(result, parent.ParentProcessTypeId.Value, includeOverriden);
         }
     }
