@@ -32,9 +32,9 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     /// </summary>
     public void Alive(int? processId = null, string processInfo = null) // kui kutsuda ilma Id'ta siis arvutatakse protsess currentile
     {
-      int xxprocessId = processId ?? ProcessRegistryAppContext.ProcessId;
+      int id = processId ?? ProcessRegistryAppContext.ProcessId;
 
-      if (xxprocessId == 0)
+      if (id == 0)
         return;
       
       using (var uow = this.GetUnitOfWork())
@@ -43,7 +43,7 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
         try
         {
           var repo = uow.GetRepository<Process>();
-          var p = repo.GetById(xxprocessId, true);
+          var p = repo.GetById(id, true);
 
           if (p != null)
           {
@@ -64,15 +64,15 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     
     public void SetBusy(bool? isBusy, int? processId = null)
     {
-      int xxprocessId = processId ?? ProcessRegistryAppContext.ProcessId;
+      int id = processId ?? ProcessRegistryAppContext.ProcessId;
 
-      if (xxprocessId == 0)
+      if (id == 0)
         return;
 
       using (var uow = this.GetUnitOfWork())
       {
         var repo = uow.GetRepository<Process>();
-        var p = repo.GetById(xxprocessId, false);
+        var p = repo.GetById(id, false);
 
         if (p != null)
         {
@@ -90,13 +90,13 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     /// </summary>
     public bool? IsBusy(int? processId = null, bool includeChilds = false)
     {
-      int xxprocessId = processId ?? ProcessRegistryAppContext.ProcessId;
-      if (xxprocessId == 0)
+      int id = processId ?? ProcessRegistryAppContext.ProcessId;
+      if (id == 0)
         return null;
 
       using (var uow = this.GetUnitOfWork())
       {
-        Process proc = uow.GetRepository<Process>().GetById(xxprocessId, false);
+        Process proc = uow.GetRepository<Process>().GetById(id, false);
         if (proc == null)
           return null;
 
@@ -106,7 +106,7 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
         {
           // Inside this branch the process itself is not busy, so only the children decide the
           // answer.
-          var procs = uow.GetRepository<Process>().GetAllChildProcesses(xxprocessId, true);
+          var procs = uow.GetRepository<Process>().GetAllChildProcesses(id, true);
           
           if (procs.All(x => x.IsBusy == null))
             return null;
@@ -122,14 +122,14 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     /// </summary>
     public bool IsEnabled(int? processRegistrationId = null)
     {
-      int xxprocessRegistrationId = processRegistrationId ?? ProcessRegistryAppContext.ProcessRegistrationdId ?? 0;
+      int registrationId = processRegistrationId ?? ProcessRegistryAppContext.ProcessRegistrationdId ?? 0;
 
-      if (xxprocessRegistrationId == 0)
+      if (registrationId == 0)
         return true;
 
       using (var uow = this.GetUnitOfWork())
       {
-        var pr = uow.GetRepository<ProcessRegistration>().GetById(xxprocessRegistrationId, false);
+        var pr = uow.GetRepository<ProcessRegistration>().GetById(registrationId, false);
         return (pr != null) ? pr.IsEnabled : true;
       }
     }
@@ -139,15 +139,15 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     /// </summary>
     public void Kill(int? processId = null)
     {
-      int xxprocessId = processId ?? ProcessRegistryAppContext.ProcessId;
+      int id = processId ?? ProcessRegistryAppContext.ProcessId;
 
-      if (xxprocessId == 0)
+      if (id == 0)
         return;
       
       using (var uow = this.GetUnitOfWork())
       {
         var repo = uow.GetRepository<Process>();
-        var p = repo.GetById(xxprocessId, false);
+        var p = repo.GetById(id, false);
 
         if (p != null)
         {
@@ -217,14 +217,14 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
     /// </summary>
     public void KillOldProcesses(int idleMinutes, int[] excludeProcessIds = null)
     {
-      // Despite the name this is now minus idleMinutes, e.g. 90 gives the time ninety minutes ago.
-      var yesterday = DateTime.Now.AddMinutes(-idleMinutes);
+      // Now minus idleMinutes, e.g. 90 gives the time ninety minutes ago.
+      var idleSince = DateTime.Now.AddMinutes(-idleMinutes);
       IList<Process> oldProcess = null;
       using (var uow = this.GetUnitOfWork())
       {
         // Newest ids first, so children created after their parents tend to be killed before them;
         // Kill also recurses, so already-deleted rows may be met.
-        oldProcess = uow.GetRepository<Process>().All(false).Where(x => (x.Edited.HasValue && x.Edited <= yesterday) || (!x.Edited.HasValue && x.Created <= yesterday)).OrderByDescending(x => x.Id).ToList();
+        oldProcess = uow.GetRepository<Process>().All(false).Where(x => (x.Edited.HasValue && x.Edited <= idleSince) || (!x.Edited.HasValue && x.Created <= idleSince)).OrderByDescending(x => x.Id).ToList();
       }
 
       foreach (var item in oldProcess)
