@@ -36,13 +36,13 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
         {
             // Falls back to the registration in the app context. Zero counts as "none", so an
             // explicit 0 also throws.
-            int _processRegistrationId = processRegistrationId ?? ProcessRegistryAppContext.ProcessRegistrationdId ?? 0;
-            if (_processRegistrationId == 0) throw new ArgumentNullException(nameof(processRegistrationId));
+            int registrationId = processRegistrationId ?? ProcessRegistryAppContext.ProcessRegistrationdId ?? 0;
+            if (registrationId == 0) throw new ArgumentNullException(nameof(processRegistrationId));
 
             using (ProcessRegistryUnitOfWork unitofwork = GetUnitOfWork())
             {
                 IGenericRepository<ProcessRegistration> repoReg = unitofwork.GetRepository<ProcessRegistration>();
-                ProcessRegistration reg = repoReg.GetById(_processRegistrationId, false);
+                ProcessRegistration reg = repoReg.GetById(registrationId, false);
                 if (reg == null) return null;
 
                 IList<ProcessParameter> parameters = GetParametersByProcessType(reg.ProcessTypeId);
@@ -218,11 +218,11 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
         /// </summary>
         private void _FindByProcessTypeId(List<ProcessParameter> result, long processTypeId, bool includeOverriden = false)
         {
-            ProcessType parent = null;
+            ProcessType processType = null;
             using (ProcessRegistryUnitOfWork unitofwork = GetUnitOfWork())
             {
-                parent = unitofwork.GetRepository<ProcessType>().All(false).FirstOrDefault(e => !e.IsDeleted && e.Id == processTypeId);
-                if (parent == null) return;
+                processType = unitofwork.GetRepository<ProcessType>().All(false).FirstOrDefault(e => !e.IsDeleted && e.Id == processTypeId);
+                if (processType == null) return;
 
                 var pars = unitofwork.GetRepository<ProcessParameter>().All(false).Include(x => x.Blob).Where(e => e.ProcessTypeId == processTypeId).ToList();
                 if (pars.Count > 0)
@@ -238,7 +238,7 @@ namespace Welnevel.ProcessRegistry.Model.BLOs
             }
             // Recursion happens after the unit of work is disposed, so each level opens its own, or
             // shares the injected one. A cycle in the parent chain would recurse without end.
-            if (parent.ParentProcessTypeId.HasValue) _FindByProcessTypeId(result, parent.ParentProcessTypeId.Value, includeOverriden);
+            if (processType.ParentProcessTypeId.HasValue) _FindByProcessTypeId(result, processType.ParentProcessTypeId.Value, includeOverriden);
         }
     }
 }
