@@ -53,7 +53,7 @@ namespace Welnevel.ProcessRegistry.Model
                 if (String.IsNullOrWhiteSpace(_connectionString))
                 {
                     _connectionString = ConfigurationManager.AppSettings["ProcessRegistryConnection"] ??
-                                        ConfigurationManager.AppSettings[("DeafultConnection")];
+                                        ConfigurationManager.AppSettings["DeafultConnection"];
                 }
 
                 return _connectionString;

@@ -8,8 +8,8 @@ namespace Welnevel.ProcessRegistry.Model.Exceptions
     /// </summary>
     public class ProcessParameterException : Exception
     {
-        public ProcessParameterException(string paramaterName, string parameterValue = null)
-            : base(string.Format("Konfigurační parametr '{0}' procesu není definován nebo nemá validní hodnotu: {1}", paramaterName, parameterValue)) { }
+        public ProcessParameterException(string parameterName, string parameterValue = null)
+            : base(string.Format("Konfigurační parametr '{0}' procesu není definován nebo nemá validní hodnotu: {1}", parameterName, parameterValue)) { }
     }//ProcessParameterException
     
 }//ns
